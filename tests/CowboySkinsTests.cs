@@ -86,6 +86,13 @@ namespace CowboySkins.Tests
             }
         }
 
+        [Fact]
+        public void AssemblyCarriesBothManualNetworkRegistrationAttributes()
+        {
+            Assert.True(typeof(CowboySkinsPlugin).Assembly.IsDefined(typeof(R2API.Utils.ManualNetworkRegistrationAttribute), false));
+            Assert.True(typeof(CowboySkinsPlugin).Assembly.IsDefined(typeof(EnigmaticThunder.Util.ManualNetworkRegistrationAttribute), false));
+        }
+
         private static string[] SkinNames(GameObject body)
         {
             return body.GetComponent<ModelLocator>().modelTransform.gameObject.GetComponent<ModelSkinController>().skins

@@ -11,6 +11,9 @@ using MonoMod.RuntimeDetour.HookGen;
 using System.Reflection;
 using BepInEx.Logging;
 
+[assembly: ManualNetworkRegistration]
+[assembly: EnigmaticThunder.Util.ManualNetworkRegistration]
+
 namespace CowboySkins
 {
     [BepInPlugin("com.Syronia.CowboySkins", "CowboySkins", "0.0.2")]
