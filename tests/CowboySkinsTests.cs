@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using CowboySkins;
 using Example;
 using RoR2;
 using UnityEngine;

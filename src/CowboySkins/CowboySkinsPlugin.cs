@@ -6,7 +6,6 @@ using UnityEngine;
 using RoR2;
 using System.IO;
 using UnityEngine.Rendering;
-using MonoMod.RuntimeDetour;
 using MonoMod.RuntimeDetour.HookGen;
 using System.Reflection;
 using BepInEx.Logging;
