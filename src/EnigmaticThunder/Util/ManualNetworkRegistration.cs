@@ -2,10 +2,10 @@ using System;
 
 namespace EnigmaticThunder.Util
 {
-    //
-    // Summary:
-    //     This attribute can be used to prevent the NetworkModManifestManager Harmony postfix
-    //     from registering networked methods on a method with a [Server/Client]RPC attribute.
+    /// <summary>
+    /// This attribute can be used to prevent the NetworkModManifestManager Harmony postfix
+    /// from registering networked methods on a method with a [Server/Client]RPC attribute.
+    /// </summary>
     [AttributeUsage(AttributeTargets.Assembly)]
     public class ManualNetworkRegistrationAttribute : Attribute
     {
